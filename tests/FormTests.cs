@@ -1,0 +1,63 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Threading;
+using System.Windows.Forms;
+using Xunit;
+
+namespace Comm_CF.Tests
+{
+	/// <summary>
+	/// Starts the modem stand-in (stubs/modem.py) with the inbox given, linking COM1 in the
+	/// working directory, and stops it when disposed.
+	/// </summary>
+	public sealed class Modem : IDisposable
+	{
+		public readonly Process Process;
+
+		public Modem(string inbox)
+		{
+			File.WriteAllText("inbox.txt", inbox);
+			File.Delete("COM1");
+			var start = new ProcessStartInfo("python3", "modem.py COM1 inbox.txt") { UseShellExecute = false, RedirectStandardOutput = true };
+			Process = Process.Start(start);
+			for (int i = 0; i < 100 && !File.Exists("COM1"); i++)
+				Thread.Sleep(50);
+		}
+
+		public void Dispose()
+		{
+			Process.Kill();
+			Process.WaitForExit();
+		}
+	}
+
+	public class FormTests
+	{
+		static string Click(Form1 form, string button)
+		{
+			((Button)form.Controls[button]).PerformClick();
+			return form.Controls["txtStatus"].Text;
+		}
+
+		static Form1 Connected()
+		{
+			var form = new Form1();
+			form.Show();
+			Assert.Equal("Connected", Click(form, "cmdCtr"));
+			return form;
+		}
+
+		[Fact]
+		public void DisconnectThenConnectAgain()
+		{
+			using (new Modem(""))
+			using (var form = Connected())
+			{
+				Assert.Equal("Disconnected", Click(form, "cmdDis"));
+				Assert.Equal("Connected", Click(form, "cmdCtr"));
+				Click(form, "cmdDis");
+			}
+		}
+	}
+}
