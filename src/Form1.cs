@@ -257,13 +257,12 @@ namespace Comm_CF
 
 		public string EncodePDU(string ph, string msg)
 		{
-			// The header starts with the fixed "0001000B91". Then come the nibble-swapped phone
-			// digits, "0000FF", and a two-digit hex length of msg.Length * 7. For example, 5 chars
-			// give 35, which is "23". Past 255 the high digit has no hex_ mapping and becomes
-			// empty.
-			string sms_c = "0001000B91" + Module1.FormatPhone(ph) + "0000FF" + String_Hex_Byte(msg.Length * 7);
+			// The header starts with the fixed "0011000B91" (a relative validity period follows).
+			// Then come the nibble-swapped phone digits, "0000FF" (FF is the validity period), and
+			// the message length in septets as two hex digits. The packed septets follow as they are.
+			string sms_c = "0011000B91" + Module1.FormatPhone(ph) + "0000FF" + String_Hex_Byte(msg.Length);
 
-			return sms_c + String_Bin(Module1.septetsToOctets(msg));
+			return sms_c + Module1.septetsToOctets(msg);
 		}
 
 		private string String_Hex_Byte(int num)

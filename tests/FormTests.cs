@@ -59,5 +59,27 @@ namespace Comm_CF.Tests
 				Click(form, "cmdDis");
 			}
 		}
+
+		[Fact]
+		public void SendSmsReachesTheModem()
+		{
+			using (var modem = new Modem(""))
+			using (var form = Connected())
+			{
+				form.Controls["txtPhone"].Text = "31612345678F";
+				form.Controls["txtMsg"].Text = "hello world";
+				string status = Click(form, "cmdSend");
+				Assert.Equal("sent to 31612345678: hello world", modem.Process.StandardOutput.ReadLine());
+				Assert.Contains("+CMGS:", status);
+				Assert.Contains("OK", status);
+				Click(form, "cmdDis");
+			}
+		}
+
+		[Fact]
+		public void EncodePduCarriesNumberAndText()
+		{
+			Assert.Equal("0011000B911316325476F80000FF05E8329BFD06", new Form1().EncodePDU("31612345678F", "hello"));
+		}
 	}
 }
