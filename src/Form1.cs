@@ -220,12 +220,12 @@ namespace Comm_CF
 			// An empty termStr is contained in any string, so the loop is skipped and only the
 			// first chunk is returned.
 			while (!SendGsmCommandRet.Contains(termStr)) {
-				Application.DoEvents();
-				SendGsmCommandRet += GetComm(300);
 				if (SendGsmCommandRet.Contains("ERROR")) {
 					SendGsmCommandRet = SendGsmCommandRet + ":" + termStr + ":";
 					break;
 				}
+				Application.DoEvents();
+				SendGsmCommandRet += GetComm(300);
 			}
 			Application.DoEvents();
 			return SendGsmCommandRet;

@@ -77,6 +77,19 @@ namespace Comm_CF.Tests
 		}
 
 		[Fact]
+		public void SendWithEmptyPhoneShowsTheModemsError()
+		{
+			using (new Modem(""))
+			using (var form = Connected())
+			{
+				form.Controls["txtPhone"].Text = "";
+				form.Controls["txtMsg"].Text = "hello world";
+				Assert.Contains("+CMS ERROR: 304", Click(form, "cmdSend"));
+				Click(form, "cmdDis");
+			}
+		}
+
+		[Fact]
 		public void EncodePduCarriesNumberAndText()
 		{
 			Assert.Equal("0011000B911316325476F80000FF05E8329BFD06", new Form1().EncodePDU("31612345678F", "hello"));
