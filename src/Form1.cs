@@ -362,6 +362,7 @@ namespace Comm_CF
 				Application.DoEvents();
 				string[] splitIt2 = line.Split(',');
 				switch (splitIt2[0]) {
+					case "":
 					case "OK":
 						break;
 					case "CMGF: 0":
@@ -390,11 +391,12 @@ namespace Comm_CF
 			string ReadingRes = null;
 			string inMessage = "";
 			string LastResult = null;
+			int Slot = 0;
 			txtStatus.Text = "";
-			// Repeats until a pass decodes to nothing. Every pass reads slot 1, so the loop ends
-			// only when that response yields no text at all.
+			// Reads slot 1, 2, 3, ... until a slot's response decodes to nothing.
 			do {
-				inMessage = SendGsmCommand("at+cmgr=" + Convert.ToString(1), "OK");
+				Slot = Slot + 1;
+				inMessage = SendGsmCommand("at+cmgr=" + Convert.ToString(Slot), "OK");
 				LastResult = AnaliseReceivedMessage(inMessage);
 				ReadingRes = ReadingRes + LastResult;
 			} while (!(LastResult == ""));

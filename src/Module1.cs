@@ -23,8 +23,8 @@ namespace Comm_CF
 			}
 
 			string str = null;
-			// A trailing group shorter than 7 bits still becomes a character.
-			for (i = 1; i <= (bitStr.Length); i += 7)
+			// Only whole 7-bit groups become characters; the fill bits after the last are dropped.
+			for (i = 1; i + 6 <= (bitStr.Length); i += 7)
 				str += ConvertToChar(Strings.Mid(bitStr, i, 7));
 
 

@@ -94,5 +94,16 @@ namespace Comm_CF.Tests
 		{
 			Assert.Equal("0011000B911316325476F80000FF05E8329BFD06", new Form1().EncodePDU("31612345678F", "hello"));
 		}
+
+		[Fact]
+		public void ReadMessagesShowsEveryMessage()
+		{
+			using (new Modem("0612345678\thello\n0687654321\tSecond message here\n"))
+			using (var form = Connected())
+			{
+				Assert.Equal("Sender Number: 0612345678, Message: hello\r\nSender Number: 0687654321, Message: Second message here\r\n", Click(form, "cmdRead"));
+				Click(form, "cmdDis");
+			}
+		}
 	}
 }
