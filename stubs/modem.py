@@ -75,7 +75,7 @@ def main():
             if end not in buffer:
                 break
             line, buffer = buffer.split(end, 1)
-            command = line.decode("latin-1").strip()
+            command = line.decode("latin-1").strip().lower()
             if pdu_mode:
                 pdu_mode = False
                 try:
@@ -88,10 +88,10 @@ def main():
                     answer = "\r\n+CMGS: %d\r\n\r\nOK\r\n" % ref
             elif not command:
                 continue
-            elif command.lower().startswith("at+cmgs="):
+            elif command.startswith("at+cmgs="):
                 pdu_mode = True
                 answer = "\r\n> "
-            elif command.lower().startswith("at+cmgr="):
+            elif command.startswith("at+cmgr="):
                 slot = command[8:]
                 answer = "\r\nOK\r\n"
                 if slot.isdigit() and 1 <= int(slot) <= len(inbox):
@@ -100,7 +100,7 @@ def main():
                     body = "00%02X%s%s" % (len(data) // 2, "0" * 10, data)
                     answer = "\r\n+CMGR,%s,%02X91%s,%d,%s\r\n\r\nOK\r\n" % (
                         slot, len(number), number, len(body) // 2, body)
-            elif command.lower() in ("at+cmgf=0", "+++"):
+            elif command in ("at+cmgf=0", "+++"):
                 answer = "\r\nOK\r\n"
             else:
                 answer = "\r\nERROR\r\n"
