@@ -190,14 +190,14 @@ namespace Comm_CF
 		SerialPort CommPort = new SerialPort("COM1", 9600, Parity.None, 8, StopBits.One);
 
 		/// <summary>
-		/// Busy-waits until at least one chunk has arrived and returns it with every \x01 character
-		/// removed. The timeout argument is not used, so this never returns if the modem stays
-		/// silent.
+		/// Busy-waits up to timeout milliseconds for a chunk and returns it with every \x01
+		/// character removed, or "" if the modem stays silent that long.
 		/// </summary>
 		private string GetComm(int timeout)
 		{
 			string inStr = "";
-			while (inStr == "") {
+			DateTime until = DateTime.Now.AddMilliseconds(timeout);
+			while (inStr == "" && DateTime.Now < until) {
 				if (CommPort.BytesToRead > 0) {
 					inStr = CommPort.ReadExisting();
 				}
@@ -207,9 +207,9 @@ namespace Comm_CF
 		}
 
 		/// <summary>
-		/// Writes the command followed by CR LF, then keeps appending reads until termStr appears.
-		/// If "ERROR" shows up first, ":termStr:" is appended and the loop stops, so callers get
-		/// the error text rather than a hang.
+		/// Writes the command followed by CR LF, then keeps appending reads until termStr appears
+		/// or a read times out empty. If "ERROR" shows up first, ":termStr:" is appended and the
+		/// loop stops, so callers get the error text rather than a hang.
 		/// </summary>
 		private string SendGsmCommand(string cmdStr, string termStr)
 		{
@@ -225,7 +225,10 @@ namespace Comm_CF
 					break;
 				}
 				Application.DoEvents();
-				SendGsmCommandRet += GetComm(300);
+				string chunk = GetComm(300);
+				if (chunk == "")
+					break;
+				SendGsmCommandRet += chunk;
 			}
 			Application.DoEvents();
 			return SendGsmCommandRet;

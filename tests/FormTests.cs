@@ -25,6 +25,12 @@ namespace Comm_CF.Tests
 				Thread.Sleep(50);
 		}
 
+		/// <summary>Sends the stand-in a signal, e.g. STOP to silence it and CONT to wake it.</summary>
+		public void Signal(string name)
+		{
+			Process.Start("kill", "-" + name + " " + Process.Id).WaitForExit();
+		}
+
 		public void Dispose()
 		{
 			Process.Kill();
@@ -98,10 +104,15 @@ namespace Comm_CF.Tests
 		[Fact]
 		public void ReadMessagesShowsEveryMessage()
 		{
-			using (new Modem("0612345678\thello\n0687654321\tSecond message here\n"))
+			using (var modem = new Modem("0612345678\thello\n0687654321\tSecond message here\n"))
 			using (var form = Connected())
 			{
 				Assert.Equal("Sender Number: 0612345678, Message: hello\r\nSender Number: 0687654321, Message: Second message here\r\n", Click(form, "cmdRead"));
+				// A silent modem ends the read before it wakes five seconds later.
+				modem.Signal("STOP");
+				using (new System.Threading.Timer(_ => modem.Signal("CONT"), null, 5000, Timeout.Infinite))
+					Assert.Equal("", Click(form, "cmdRead"));
+				modem.Signal("CONT");
 				Click(form, "cmdDis");
 			}
 		}
