@@ -220,11 +220,13 @@ namespace Comm_CF
 		}
 
 		/// <summary>
-		/// Swaps each pair of ASCII digits, so "1234" becomes "2143". An odd-length number throws
-		/// on the last pair unless an "F" pad has been added first.
+		/// Swaps each pair of ASCII digits, so "1234" becomes "2143". An odd-length number gets an
+		/// "F" pad first.
 		/// </summary>
 		public static string FormatPhone(string num)
 		{
+			if (num.Length % 2 == 1)
+				num = num + "F";
 			byte[] bytes = System.Text.Encoding.ASCII.GetBytes(num);
 
 			int i = 0;

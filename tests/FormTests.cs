@@ -99,6 +99,7 @@ namespace Comm_CF.Tests
 		public void EncodePduCarriesNumberAndText()
 		{
 			Assert.Equal("0011000B911316325476F80000FF05E8329BFD06", new Form1().EncodePDU("31612345678F", "hello"));
+			Assert.Equal("0011000B911316325476F80000FF05E8329BFD06", new Form1().EncodePDU("31612345678", "hello"));
 		}
 
 		[Fact]
