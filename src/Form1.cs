@@ -413,7 +413,10 @@ namespace Comm_CF
 
 		private void cmdCtr_Click(System.Object sender, System.EventArgs e)
 		{
-			CommPort.Open();
+			try {
+				CommPort.Open();
+			} catch (Exception) {
+			}
 			if (CommPort.IsOpen) {
 				txtStatus.Text = "Connected";
 			} else {

@@ -60,9 +60,21 @@ namespace Comm_CF.Tests
 			using (new Modem(""))
 			using (var form = Connected())
 			{
+				Assert.Equal("Connected", Click(form, "cmdCtr"));
 				Assert.Equal("Disconnected", Click(form, "cmdDis"));
 				Assert.Equal("Connected", Click(form, "cmdCtr"));
 				Click(form, "cmdDis");
+			}
+		}
+
+		[Fact]
+		public void ConnectWithoutAPortShowsTheError()
+		{
+			File.Delete("COM1");
+			using (var form = new Form1())
+			{
+				form.Show();
+				Assert.StartsWith("Error - Check", Click(form, "cmdCtr"));
 			}
 		}
 
