@@ -441,9 +441,9 @@ namespace Comm_CF
 
 			txtMsg.Text = txtMsg.Text.Trim().Replace(CR, " ");
 
-			// The length is half the message length plus 9. For example, 10 chars give 5 + 9 = 14.
-			// Math.Round uses banker's rounding, so 2.5 becomes 2.
-			string tmpStr = SendGsmCommand("at+cmgs=" + Convert.ToString((int)Math.Round((double)((txtMsg.Text.Length) * 1) / 2) + 9), ">");
+			// The length is the PDU's octet count less its leading SMSC octet: 14 header octets plus
+			// the text packed into 7 bits a character. For example, 10 chars give 14 + 9 = 23.
+			string tmpStr = SendGsmCommand("at+cmgs=" + Convert.ToString((int)Math.Ceiling((double)((txtMsg.Text.Length) * 7) / 8) + 14), ">");
 
 			// The modem must already have returned the ">" prompt before the PDU and Ctrl+Z are
 			// sent.
