@@ -48,12 +48,11 @@ namespace Comm_CF
 		}
 
 		/// <summary>
-		/// Input is limited to 161 characters by the array size. Each character keeps only its low
-		/// byte and is laid out as 7 LSB-first bits.
+		/// Each character keeps only its low byte and is laid out as 7 LSB-first bits.
 		/// </summary>
 		public static string septetsToOctets(string str)
 		{
-			byte[] tmpBytes = new byte[161];
+			byte[] tmpBytes = new byte[str.Length];
 
 			string bitStr = null;
 			int i = 0;
