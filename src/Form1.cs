@@ -46,6 +46,7 @@ namespace Comm_CF
 				{
 					components.Dispose();
 				}
+				CommPort.Dispose();
 			}
 			base.Dispose(disposing);
 		}
