@@ -210,11 +210,15 @@ namespace Comm_CF
 		/// <summary>
 		/// Writes the command followed by CR LF, then keeps appending reads until termStr appears
 		/// or a read times out empty. If "ERROR" shows up first, ":termStr:" is appended and the
-		/// loop stops, so callers get the error text rather than a hang.
+		/// loop stops, so callers get the error text rather than a hang. With the port closed it
+		/// writes nothing and returns "".
 		/// </summary>
 		private string SendGsmCommand(string cmdStr, string termStr)
 		{
 			string SendGsmCommandRet = null;
+			if (!CommPort.IsOpen) {
+				return "";
+			}
 			CommPort.Write(cmdStr + Convert.ToChar(13) + Convert.ToChar(10));
 			SendGsmCommandRet = GetComm(300);
 			Application.DoEvents();

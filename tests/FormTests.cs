@@ -62,6 +62,7 @@ namespace Comm_CF.Tests
 			{
 				Assert.Equal("Connected", Click(form, "cmdCtr"));
 				Assert.Equal("Disconnected", Click(form, "cmdDis"));
+				Assert.Equal("Disconnected", Click(form, "cmdDis"));
 				Assert.Equal("Connected", Click(form, "cmdCtr"));
 				Click(form, "cmdDis");
 			}
