@@ -13,7 +13,7 @@ namespace Comm_CF
 	{
 		public static string OctetsToSeptets(string hexStr)
 		{
-			string bitStr = null;
+			string bitStr = "";
 			int i = 0;
 			// Each byte is two hex digits. The low nibble is expanded before the high one, so
 			// every octet becomes 8 bits in LSB-first order.
@@ -54,7 +54,7 @@ namespace Comm_CF
 		{
 			byte[] tmpBytes = new byte[str.Length];
 
-			string bitStr = null;
+			string bitStr = "";
 			int i = 0;
 			for (i = 0; i <= (str.Length - 1); i++) {
 				tmpBytes[i] = (byte)Strings.Asc(Strings.Mid(str, i + 1, 1));

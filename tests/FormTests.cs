@@ -113,15 +113,16 @@ namespace Comm_CF.Tests
 		{
 			Assert.Equal("0011000B911316325476F80000FF05E8329BFD06", new Form1().EncodePDU("31612345678F", "hello"));
 			Assert.Equal("0011000B911316325476F80000FF05E8329BFD06", new Form1().EncodePDU("31612345678", "hello"));
+			Assert.Equal("0011000B911316325476F80000FF00", new Form1().EncodePDU("31612345678F", ""));
 		}
 
 		[Fact]
 		public void ReadMessagesShowsEveryMessage()
 		{
-			using (var modem = new Modem("0612345678\thello\n0687654321\tSecond message here\n"))
+			using (var modem = new Modem("0612345678\thello\n0687654321\tSecond message here\n0611111111\t\n"))
 			using (var form = Connected())
 			{
-				Assert.Equal("Sender Number: 0612345678, Message: hello\r\nSender Number: 0687654321, Message: Second message here\r\n", Click(form, "cmdRead"));
+				Assert.Equal("Sender Number: 0612345678, Message: hello\r\nSender Number: 0687654321, Message: Second message here\r\nSender Number: 0611111111, Message: \r\n", Click(form, "cmdRead"));
 				// A silent modem ends the read before it wakes five seconds later.
 				modem.Signal("STOP");
 				using (new System.Threading.Timer(_ => modem.Signal("CONT"), null, 5000, Timeout.Infinite))
