@@ -231,8 +231,9 @@ namespace Comm_CF
 				}
 				Application.DoEvents();
 				string chunk = GetComm(300);
-				if (chunk == "")
+				if (chunk == "") {
 					break;
+				}
 				SendGsmCommandRet += chunk;
 			}
 			Application.DoEvents();
