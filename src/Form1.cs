@@ -203,8 +203,7 @@ namespace Comm_CF
 					inStr = CommPort.ReadExisting();
 				}
 			}
-			string ks = inStr.Replace(Convert.ToChar(1).ToString(), "");
-			return ks;
+			return inStr.Replace(Convert.ToChar(1).ToString(), "");
 		}
 
 		/// <summary>
@@ -379,11 +378,9 @@ namespace Comm_CF
 					case "CMGS: 0":
 						break;
 					case "CMGR":
-						string Hdr = "";
 						// A CMGR line needs at least five comma fields, or indexing throws.
 						string Message = DecodeMessage(splitIt2[4]);
-						Hdr = "Sender Number: " + DecodeHeader(splitIt2[2]) + ", Message: " + Message + Strings.Chr(13) + Strings.Chr(10);
-						Results = Results + Hdr;
+						Results = Results + "Sender Number: " + DecodeHeader(splitIt2[2]) + ", Message: " + Message + Strings.Chr(13) + Strings.Chr(10);
 						break;
 					default:
 						Results = Results + "An error occured while geting Messages: " + splitIt2[0] + Strings.Chr(13) + Strings.Chr(10);
@@ -440,8 +437,7 @@ namespace Comm_CF
 
 		private void cmdSend_Click(System.Object sender, System.EventArgs e)
 		{
-			string CR = "";
-			CR = Convert.ToChar(13).ToString() + Convert.ToChar(10).ToString();
+			string CR = Convert.ToChar(13).ToString() + Convert.ToChar(10).ToString();
 
 			SendGsmCommand("at+cmgf=0", "OK"); //Set the GSM in PDU mode
 
@@ -449,7 +445,7 @@ namespace Comm_CF
 
 			// The length is the PDU's octet count less its leading SMSC octet: 14 header octets plus
 			// the text packed into 7 bits a character. For example, 10 chars give 14 + 9 = 23.
-			string tmpStr = SendGsmCommand("at+cmgs=" + Convert.ToString((int)Math.Ceiling((double)((txtMsg.Text.Length) * 7) / 8) + 14), ">");
+			SendGsmCommand("at+cmgs=" + Convert.ToString((int)Math.Ceiling((double)((txtMsg.Text.Length) * 7) / 8) + 14), ">");
 
 			// The modem must already have returned the ">" prompt before the PDU and Ctrl+Z are
 			// sent.

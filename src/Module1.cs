@@ -81,7 +81,7 @@ namespace Comm_CF
 		{
 			string bits = null;
 			while (num / 2d != 0d) {
-				bits += Conversion.Int(num % 2);
+				bits += num % 2;
 				num = (byte)(num / 2);
 			}
 
@@ -230,8 +230,8 @@ namespace Comm_CF
 
 			int i = 0;
 			for (i = 0; i <= (num.Length - 1); i += 2) {
-				byte x = Convert.ToByte(bytes[i].ToString());
-				bytes[i] = Convert.ToByte(bytes[i + 1].ToString());
+				byte x = bytes[i];
+				bytes[i] = bytes[i + 1];
 				bytes[i + 1] = x;
 			}
 
