@@ -214,18 +214,18 @@ namespace Comm_CF
 		/// </summary>
 		private string SendGsmCommand(string cmdStr, string termStr)
 		{
-			string SendGsmCommandRet = null;
+			string reply = null;
 			if (!CommPort.IsOpen) {
 				return "";
 			}
 			CommPort.Write(cmdStr + Convert.ToChar(13) + Convert.ToChar(10));
-			SendGsmCommandRet = GetComm(300);
+			reply = GetComm(300);
 			Application.DoEvents();
 			// An empty termStr is contained in any string, so the loop is skipped and only the
 			// first chunk is returned.
-			while (!SendGsmCommandRet.Contains(termStr)) {
-				if (SendGsmCommandRet.Contains("ERROR")) {
-					SendGsmCommandRet = SendGsmCommandRet + ":" + termStr + ":";
+			while (!reply.Contains(termStr)) {
+				if (reply.Contains("ERROR")) {
+					reply = reply + ":" + termStr + ":";
 					break;
 				}
 				Application.DoEvents();
@@ -233,10 +233,10 @@ namespace Comm_CF
 				if (chunk == "") {
 					break;
 				}
-				SendGsmCommandRet += chunk;
+				reply += chunk;
 			}
 			Application.DoEvents();
-			return SendGsmCommandRet;
+			return reply;
 		}
 
 		#endregion "port functions"
@@ -268,17 +268,17 @@ namespace Comm_CF
 			// The header starts with the fixed "0011000B91" (a relative validity period follows).
 			// Then come the nibble-swapped phone digits, "0000FF" (FF is the validity period), and
 			// the message length in septets as two hex digits. The packed septets follow as they are.
-			string sms_c = "0011000B91" + Module1.FormatPhone(ph) + "0000FF" + String_Hex_Byte(msg.Length);
+			string header = "0011000B91" + Module1.FormatPhone(ph) + "0000FF" + String_Hex_Byte(msg.Length);
 
-			return sms_c + Module1.septetsToOctets(msg);
+			return header + Module1.septetsToOctets(msg);
 		}
 
 		private string String_Hex_Byte(int num)
 		{
 			int r = num % 16;
 			int h = (int)Math.Floor(num / 16d);
-			string a = hex_(h);
-			string b = hex_(r);
+			string a = HexDigit(h);
+			string b = HexDigit(r);
 			return a + b;
 		}
 
@@ -297,10 +297,10 @@ namespace Comm_CF
 			return a;
 		}
 
-		private string hex_(int temp)
+		private string HexDigit(int digit)
 		{
 			string hexnum;
-			switch (temp) {
+			switch (digit) {
 				case 0:
 					hexnum = "0";
 					break;
@@ -365,11 +365,11 @@ namespace Comm_CF
 			// Splitting on '+' gives one entry per response line, and ',' splits the fields within
 			// it.
 			inStr = inStr.Replace(Strings.Chr(32).ToString(), "г");
-			string[] splitPointer = inStr.Split('+');
-			foreach (string line in splitPointer) {
+			string[] lines = inStr.Split('+');
+			foreach (string line in lines) {
 				Application.DoEvents();
-				string[] splitIt2 = line.Split(',');
-				switch (splitIt2[0]) {
+				string[] fields = line.Split(',');
+				switch (fields[0]) {
 					case "":
 					case "OK":
 						break;
@@ -379,11 +379,11 @@ namespace Comm_CF
 						break;
 					case "CMGR":
 						// A CMGR line needs at least five comma fields, or indexing throws.
-						string Message = DecodeMessage(splitIt2[4]);
-						Results = Results + "Sender Number: " + DecodeHeader(splitIt2[2]) + ", Message: " + Message + Strings.Chr(13) + Strings.Chr(10);
+						string Message = DecodeMessage(fields[4]);
+						Results = Results + "Sender Number: " + DecodeHeader(fields[2]) + ", Message: " + Message + Strings.Chr(13) + Strings.Chr(10);
 						break;
 					default:
-						Results = Results + "An error occured while geting Messages: " + splitIt2[0] + Strings.Chr(13) + Strings.Chr(10);
+						Results = Results + "An error occured while geting Messages: " + fields[0] + Strings.Chr(13) + Strings.Chr(10);
 						break;
 				}
 			}
