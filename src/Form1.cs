@@ -443,13 +443,13 @@ namespace Comm_CF
 
 			txtMsg.Text = txtMsg.Text.Trim().Replace(CR, " ");
 
-			// The length is the PDU's octet count less its leading SMSC octet: 14 header octets plus
-			// the text packed into 7 bits a character. For example, 10 chars give 14 + 9 = 23.
-			SendGsmCommand("at+cmgs=" + Convert.ToString((int)Math.Ceiling((double)((txtMsg.Text.Length) * 7) / 8) + 14), ">");
+			// The length is the PDU's octet count (two hex digits each) less its leading SMSC octet.
+			string pdu = EncodePDU(txtPhone.Text, txtMsg.Text);
+			SendGsmCommand("at+cmgs=" + Convert.ToString(pdu.Length / 2 - 1), ">");
 
 			// The modem must already have returned the ">" prompt before the PDU and Ctrl+Z are
 			// sent.
-			string ok = SendGsmCommand(EncodePDU(txtPhone.Text, txtMsg.Text) + Convert.ToChar(26), "OK"); //Convert.ToChar(26) = Ctrl + Z, This will send the message
+			string ok = SendGsmCommand(pdu + Convert.ToChar(26), "OK"); //Convert.ToChar(26) = Ctrl + Z, This will send the message
 			txtStatus.Text = txtStatus.Text + ok;
 		}
 	}
